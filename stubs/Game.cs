@@ -1,6 +1,6 @@
 // Stand-in for the game that loads the plugin: only the classes and members that the plugin and the
-// example host use. Its own logic is not rebuilt; where the plugin patches a method, that method
-// logs that it ran.
+// example host use. Its own logic is not rebuilt; the beam's messages that the plugin patches only
+// log that they ran.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,21 +9,13 @@ using UnityEngine;
 public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
 {
     public static T Instance { get; private set; }
-
     public static T instance => Instance;
-
-    protected void Awake()
-    {
-        Instance = (T)this;
-    }
+    protected void Awake() => Instance = (T)this;
 }
 
 public class HudMessageReceiver : MonoSingleton<HudMessageReceiver>
 {
-    public void SendHudMessage(string newmessage, string newinput, string newmessage2, int delay, bool silent)
-    {
-        Console.WriteLine("HUD: " + newmessage);
-    }
+    public void SendHudMessage(string newmessage, string newinput, string newmessage2, int delay, bool silent) => Console.WriteLine("HUD: " + newmessage);
 }
 
 public class CameraController : MonoSingleton<CameraController> { }
@@ -49,24 +41,14 @@ public static class LayerMaskDefaults
 
 public class BeamgunBeam : MonoBehaviour
 {
-    public float beamWidth = 1f;
-    public float beamCheckSpeed = 1f;
-    public Vector3 hitPosition;
-    public Vector3 fakeStartPoint;
+    public float beamWidth = 1f, beamCheckSpeed = 1f, playerDamageCooldown;
+    public Vector3 hitPosition, fakeStartPoint;
     public LineRenderer line;
     public bool canHitPlayer;
-    public float playerDamageCooldown;
     public GameObject hitParticle;
 
-    void Update()
-    {
-        Debug.Log(name + ": the game's BeamgunBeam.Update ran");
-    }
-
-    void FixedUpdate()
-    {
-        Debug.Log(name + ": the game's BeamgunBeam.FixedUpdate ran");
-    }
+    void Update() => Debug.Log(name + ": the game's BeamgunBeam.Update ran");
+    void FixedUpdate() => Debug.Log(name + ": the game's BeamgunBeam.FixedUpdate ran");
 }
 
 public class EndlessEnemy : ScriptableObject
@@ -76,8 +58,7 @@ public class EndlessEnemy : ScriptableObject
 
 public class PrefabDatabase : ScriptableObject
 {
-    public EndlessEnemy[] projectileEnemies;
-    public EndlessEnemy[] meleeEnemies;
+    public EndlessEnemy[] projectileEnemies, meleeEnemies;
 }
 
 public class SpawnableObject : ScriptableObject { }
@@ -90,9 +71,8 @@ public class SpawnableObjectsDatabase : ScriptableObject
 // The game's shared assets, one of each, that its scenes reference: a few of its own enemies.
 static class GameAssets
 {
-    internal static readonly PrefabDatabase prefabs = new PrefabDatabase { name = "PrefabDatabase", projectileEnemies = Enemies("Gunner", "Sniper"), meleeEnemies = Enemies("Brute", "Crawler") };
-
-    internal static readonly SpawnableObjectsDatabase spawnables = new SpawnableObjectsDatabase { name = "SpawnableObjectsDatabase", enemies = new[] { "Gunner", "Brute" }.Select(name => new SpawnableObject { name = name }).ToArray() };
+    internal static readonly PrefabDatabase prefabs = new PrefabDatabase { projectileEnemies = Enemies("Gunner", "Sniper"), meleeEnemies = Enemies("Brute", "Crawler") };
+    internal static readonly SpawnableObjectsDatabase spawnables = new SpawnableObjectsDatabase { enemies = new[] { new SpawnableObject { name = "Gunner" }, new SpawnableObject { name = "Brute" } } };
 
     static EndlessEnemy[] Enemies(params string[] names) => names.Select(name =>
     {
@@ -105,14 +85,12 @@ static class GameAssets
 public class EndlessGrid : MonoBehaviour
 {
     public PrefabDatabase prefabs = GameAssets.prefabs;
-
     void Start() { }
 }
 
 public class SpawnMenu : MonoBehaviour
 {
     public SpawnableObjectsDatabase objects = GameAssets.spawnables;
-
     void Awake() { }
 }
 
@@ -130,10 +108,7 @@ namespace GameConsole
     {
         public readonly Dictionary<string, ICommand> commands = new Dictionary<string, ICommand>();
 
-        public void RegisterCommand(ICommand command)
-        {
-            commands[command.Command] = command;
-        }
+        public void RegisterCommand(ICommand command) => commands[command.Command] = command;
 
         // Runs a line typed into the console: the first word names the command, the rest are its arguments.
         public void ProcessInput(string line)
@@ -142,18 +117,16 @@ namespace GameConsole
             if (words.Length == 0)
                 return;
             if (!commands.TryGetValue(words[0], out var command))
-            {
                 Debug.LogWarning("Unknown command: " + words[0]);
-                return;
-            }
-            try
-            {
-                command.Execute(this, words.Skip(1).ToArray());
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
+            else
+                try
+                {
+                    command.Execute(this, words[1..]);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
         }
     }
 }
