@@ -245,14 +245,13 @@ namespace Scrapheads
             [HarmonyPatch(typeof(BeamgunBeam), "FixedUpdate")]
             public static bool BeamFixedUpdatePatch(BeamgunBeam __instance)
             {
-                // Only the marked aiming beam keeps its FixedUpdate; every other BeamgunBeam skips
-                // it, so unmarked beams never run their fixed-step logic while this patch is
-                // active.
+                // Only the marked aiming beam skips its FixedUpdate; every other BeamgunBeam keeps
+                // the game's fixed-step logic.
                 if (__instance.GetComponent<BeamID>())
                 {
-                    return true;
+                    return false;
                 }
-                return false;
+                return true;
             }
 
             [HarmonyPrefix]
@@ -343,14 +342,17 @@ namespace Scrapheads
             }
 
             /// <summary>
-            /// No injected flag here, so each SpawnMenu Awake appends another copy of the three
-            /// entries to the shared list.
+            /// The spawnable database is a shared asset too, so the three entries are appended on
+            /// the first SpawnMenu Awake only.
             /// </summary>
             [HarmonyPrefix]
             [HarmonyPatch(typeof(SpawnMenu), "Awake")]
             public static void InjectSpawnmenu(
                 ref SpawnableObjectsDatabase ___objects)
             {
+                if (injectedSpawnmenu)
+                    return;
+                injectedSpawnmenu = true;
                 SpawnableObject[] original0 = ___objects.enemies;
                 // Three extra slots at the end; original order is preserved by Array.Copy before
                 // the new ones are written.
