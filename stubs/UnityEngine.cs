@@ -237,7 +237,7 @@ public struct LayerMask
     public static int NameToLayer(string layerName) => Array.IndexOf(new[] { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" }, layerName ?? "");
 }
 
-public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+public enum QueryTriggerInteraction { Ignore }
 
 public struct RaycastHit
 {
