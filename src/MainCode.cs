@@ -109,8 +109,9 @@ namespace Scrapheads
                 tcbundle = AssetBundle.LoadFromFile(Path.Combine(assetBundle, "scrapheads"));
                 Log("Got bundle " + tcbundle, 1);
                 // Lists every asset path in the bundle so the names used with FetchFromBundle can
-                // be checked in the log.
-                for(int i = 0; i < tcbundle.GetAllAssetNames().Length; i++)
+                // be checked in the log; a missing bundle lists nothing, so the commands below still
+                // register and Update shows the warning.
+                for(int i = 0; tcbundle != null && i < tcbundle.GetAllAssetNames().Length; i++)
                 {
                     Log(tcbundle.GetAllAssetNames()[i].ToString(), 1);
                 }
