@@ -78,8 +78,7 @@ namespace Scrapheads
 
         public Vector3 Shake(Vector3 originpos,Vector3 pos , float shakeamt)
         {
-            Vector3 shakeamount = Vector3.zero;
-            shakeamount = pos + new Vector3(UnityEngine.Random.Range(-shakeamt, shakeamt), UnityEngine.Random.Range(-shakeamt, shakeamt), UnityEngine.Random.Range(-shakeamt, shakeamt));
+            Vector3 shakeamount = pos + new Vector3(UnityEngine.Random.Range(-shakeamt, shakeamt), UnityEngine.Random.Range(-shakeamt, shakeamt), UnityEngine.Random.Range(-shakeamt, shakeamt));
             // Each axis is clamped to within 0.01 of originpos, so however large shakeamt is the
             // result never drifts more than 0.01 from the origin.
             shakeamount = new Vector3(Mathf.Clamp(shakeamount.x, originpos.x - .01f, originpos.x + .01f)
@@ -113,7 +112,7 @@ namespace Scrapheads
                 // register and Update shows the warning.
                 for(int i = 0; tcbundle != null && i < tcbundle.GetAllAssetNames().Length; i++)
                 {
-                    Log(tcbundle.GetAllAssetNames()[i].ToString(), 1);
+                    Log(tcbundle.GetAllAssetNames()[i], 1);
                 }
             }
 
@@ -311,8 +310,7 @@ namespace Scrapheads
             {
                 // The prefab database is a shared asset, so the arrays are only grown once per
                 // session; without the flag each arena start would append the same enemies again.
-                bool hasInjectedEndless = injectedEndless;
-                if (!hasInjectedEndless)
+                if (!injectedEndless)
                 {
                     injectedEndless = true;
 
