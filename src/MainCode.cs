@@ -39,24 +39,24 @@ namespace Scrapheads
         }
 
 
-        public static Type Fetch<Type>(string name)
+        public static T Fetch<T>(string name)
         {
             // Blocks the calling thread until the Addressables load finishes.
-            return Addressables.LoadAssetAsync<Type>(name).WaitForCompletion();
+            return Addressables.LoadAssetAsync<T>(name).WaitForCompletion();
         }
 
         /// <summary>
         /// With autofill the name is prefixed with the bundle's folder path, so callers pass only
         /// the part after "assets/formods/scrapheads/".
         /// </summary>
-        public static Type FetchFromBundle<Type>(string name, bool autofill = false) where Type : UnityEngine.Object
+        public static T FetchFromBundle<T>(string name, bool autofill = false) where T : UnityEngine.Object
         {
             if (!autofill)
             {
-                return tcbundle.LoadAsset<Type>(name);
+                return tcbundle.LoadAsset<T>(name);
             }
 
-            return tcbundle.LoadAsset<Type>("assets/formods/scrapheads/" + name);
+            return tcbundle.LoadAsset<T>("assets/formods/scrapheads/" + name);
         }
 
         public static void SetLayerRecursive(GameObject gobject,string layername)
@@ -104,8 +104,8 @@ namespace Scrapheads
             if (tcbundle == null)
             {
                 // The bundle file is expected next to the plugin's own .dll.
-                var assetBundle = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                tcbundle = AssetBundle.LoadFromFile(Path.Combine(assetBundle, "scrapheads"));
+                var pluginFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                tcbundle = AssetBundle.LoadFromFile(Path.Combine(pluginFolder, "scrapheads"));
                 Log("Got bundle " + tcbundle, 1);
                 // Lists every asset path in the bundle so the names used with FetchFromBundle can
                 // be checked in the log; a missing bundle lists nothing, so the commands below still
