@@ -184,7 +184,7 @@ namespace Scrapheads
             }
         }
 
-        public static GameObject MakeGun(int type = 1)
+        public static GameObject SpawnEnemy(int type = 1)
         {
             //generate a small random position for a scraphead to spawn on
             Vector3 offset = new Vector3(UnityEngine.Random.Range(-.5f, .5f), UnityEngine.Random.Range(-.5f, .5f), UnityEngine.Random.Range(-.5f, .5f));
@@ -374,7 +374,7 @@ namespace Scrapheads
         {
             
             MainCode.Log("Spawned scraphead", 1);
-            MainCode.MakeGun(1);
+            MainCode.SpawnEnemy(1);
         }
     }
 
@@ -386,7 +386,7 @@ namespace Scrapheads
         public void Execute(Console con, string[] args)
         {
             MainCode.Log("Spawned filthmachine", 1);
-            MainCode.MakeGun(2);
+            MainCode.SpawnEnemy(2);
         }
     }
 
@@ -398,7 +398,7 @@ namespace Scrapheads
         public void Execute(Console con, string[] args)
         {
             MainCode.Log("Spawned gabemachine", 1);
-            MainCode.MakeGun(3);
+            MainCode.SpawnEnemy(3);
         }
     }
 
@@ -410,7 +410,7 @@ namespace Scrapheads
         public void Execute(Console con, string[] args)
         {
             MainCode.Log("Spawned scrappequin", 1);
-            MainCode.MakeGun(4);
+            MainCode.SpawnEnemy(4);
         }
     }
     public class DebugForceNoIgnore : ICommand
