@@ -314,25 +314,25 @@ namespace Scrapheads
                 {
                     injectedEndless = true;
 
-                    EndlessEnemy[] original0 = ___prefabs.projectileEnemies;
+                    EndlessEnemy[] projectileEnemies = ___prefabs.projectileEnemies;
                     // Two slots are added to the projectile list, for example 10 entries become 12
                     // with the new ones at indexes 10 and 11.
-                    EndlessEnemy[] array0 = new EndlessEnemy[original0.Length + 2];
-                    Array.Copy(original0, array0, original0.Length);
+                    EndlessEnemy[] newProjectileEnemies = new EndlessEnemy[projectileEnemies.Length + 2];
+                    Array.Copy(projectileEnemies, newProjectileEnemies, projectileEnemies.Length);
 
-                    array0[array0.Length - 2] = FetchFromBundle<EndlessEnemy>("ArmedSentryData.asset", true);
-                    array0[array0.Length - 1] = FetchFromBundle<EndlessEnemy>("MannequinData.asset", true);
+                    newProjectileEnemies[newProjectileEnemies.Length - 2] = FetchFromBundle<EndlessEnemy>("ArmedSentryData.asset", true);
+                    newProjectileEnemies[newProjectileEnemies.Length - 1] = FetchFromBundle<EndlessEnemy>("MannequinData.asset", true);
 
 
-                    ___prefabs.projectileEnemies = array0;
+                    ___prefabs.projectileEnemies = newProjectileEnemies;
 
-                    EndlessEnemy[] original1 = ___prefabs.meleeEnemies;
-                    EndlessEnemy[] array1 = new EndlessEnemy[original1.Length + 1];
-                    Array.Copy(original1, array1, original1.Length);
+                    EndlessEnemy[] meleeEnemies = ___prefabs.meleeEnemies;
+                    EndlessEnemy[] newMeleeEnemies = new EndlessEnemy[meleeEnemies.Length + 1];
+                    Array.Copy(meleeEnemies, newMeleeEnemies, meleeEnemies.Length);
 
-                    array1[array1.Length - 1] = FetchFromBundle<EndlessEnemy>("FilthmachineData.asset", true);
+                    newMeleeEnemies[newMeleeEnemies.Length - 1] = FetchFromBundle<EndlessEnemy>("FilthmachineData.asset", true);
 
-                    ___prefabs.meleeEnemies = array1;
+                    ___prefabs.meleeEnemies = newMeleeEnemies;
 
                     // Only logs; this also loads a fourth asset that is not added to either list.
                     Debug.Log("injected scrapheads: " + FetchFromBundle<EndlessEnemy>("ArmedSentryData.asset", true).prefab + ", " + FetchFromBundle<EndlessEnemy>("ScrapflayerData.asset", true).prefab + ", " + FetchFromBundle<EndlessEnemy>("FilthmachineData.asset", true).prefab + ", " + FetchFromBundle<EndlessEnemy>("MannequinData.asset", true).prefab);
@@ -352,16 +352,16 @@ namespace Scrapheads
                 if (injectedSpawnmenu)
                     return;
                 injectedSpawnmenu = true;
-                SpawnableObject[] original0 = ___objects.enemies;
+                SpawnableObject[] enemies = ___objects.enemies;
                 // Three extra slots at the end; original order is preserved by Array.Copy before
                 // the new ones are written.
-                SpawnableObject[] array0 = new SpawnableObject[original0.Length + 3];
-                Array.Copy(original0, array0, original0.Length);
+                SpawnableObject[] newEnemies = new SpawnableObject[enemies.Length + 3];
+                Array.Copy(enemies, newEnemies, enemies.Length);
 
-                array0[array0.Length - 3] = FetchFromBundle<SpawnableObject>("FilthmachineSpawnable.asset", true);
-                array0[array0.Length - 2] = FetchFromBundle<SpawnableObject>("ArmedsentrySpawnable.asset", true);
-                array0[array0.Length - 1] = FetchFromBundle<SpawnableObject>("SentryquinSpawnable.asset", true);
-                ___objects.enemies = array0;
+                newEnemies[newEnemies.Length - 3] = FetchFromBundle<SpawnableObject>("FilthmachineSpawnable.asset", true);
+                newEnemies[newEnemies.Length - 2] = FetchFromBundle<SpawnableObject>("ArmedsentrySpawnable.asset", true);
+                newEnemies[newEnemies.Length - 1] = FetchFromBundle<SpawnableObject>("SentryquinSpawnable.asset", true);
+                ___objects.enemies = newEnemies;
             }
         }
     }
